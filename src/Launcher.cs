@@ -57,9 +57,9 @@ internal static class Launcher
     /// Packs the first four segments into base 100000 and pads missing ones, so "1.2" gives
     /// (1*100000+2)*100000*100000 and ranks above "1.1.9"; segments after the fourth are ignored.
     /// </summary>
-    static long Cislo(string s)
+    static decimal Cislo(string s)
     {
-        long v = 0;
+        decimal v = 0;
         int n = 0;
         foreach (string part in s.Split('.'))
         {
@@ -99,7 +99,7 @@ internal static class Launcher
     static string Najvyssia(string apps)
     {
         string best = null;
-        long bestNum = -1;
+        decimal bestNum = -1;
         try
         {
             foreach (string dir in Directory.GetDirectories(apps))
@@ -114,7 +114,7 @@ internal static class Launcher
                 {
                     continue;
                 }
-                long num = Cislo(v);
+                decimal num = Cislo(v);
                 // The strict comparison keeps the first folder found when two names rank equal,
                 // such as "1.0" and "1".
                 if (num > bestNum)
@@ -172,7 +172,8 @@ internal static class Launcher
         {
             MessageBoxW(IntPtr.Zero,
                 "ExactCut sa nedá spustiť — inštalácia je poškodená (chýba " +
-                Path.Combine(apps, "<verzia>", CORE) + ").\n\nPreinštaluj program z inštalátora.",
+                string.Join(Path.DirectorySeparatorChar.ToString(), apps, "<verzia>", CORE) +
+                ").\n\nPreinštaluj program z inštalátora.",
                 "ExactCut", 0x10);
             return 3;
         }

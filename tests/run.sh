@@ -61,6 +61,11 @@ for current in none empty 7.0; do
     check "highest, current $current" "$rc $(head -n 1 <<<"$out")" "2 $d/app/1.10"
 done
 
+# A first segment of 9224 or more still ranks above lower ones.
+install large 9223 9224
+launch
+check "highest, large first segment" "$rc $(head -n 1 <<<"$out")" "2 $d/app/9224"
+
 # Report a broken install: no app/ folder, or none with a core under a valid name.
 install broken
 rmdir "$d/app"
