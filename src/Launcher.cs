@@ -142,7 +142,7 @@ internal static class Launcher
         int p = 0;
         if (p < cmd.Length && cmd[p] == '"')
         {
-            for (p = p + 1; p < cmd.Length && cmd[p] != '"'; p++)
+            for (p++; p < cmd.Length && cmd[p] != '"'; p++)
             {
             }
             if (p < cmd.Length)
@@ -157,9 +157,8 @@ internal static class Launcher
                 p++;
             }
         }
-        // An empty trim set makes TrimStart remove leading whitespace; the rest is passed on
-        // without re-escaping.
-        return cmd.Substring(p).TrimStart(new char[0]);
+        // TrimStart removes leading whitespace; the rest is passed on without re-escaping.
+        return cmd.Substring(p).TrimStart();
     }
 
     static int Main()
